@@ -44,8 +44,10 @@ internal static class Package {
         if (Path.IsPathRooted(relative) || relative.IndexOf(':') >= 0) throw new InvalidDataException("Caminho inválido no pacote.");
         string full = Path.GetFullPath(Path.Combine(fullRoot, relative.Replace('/', Path.DirectorySeparatorChar)));
         if (!full.StartsWith(fullRoot, StringComparison.OrdinalIgnoreCase)) throw new InvalidDataException("Caminho fora da pasta do aplicativo.");
-        // Adds the Windows extended-length prefix so paths longer than MAX_PATH still open; a UNC
-        // path "\\server\share\x" becomes "\\?\UNC\server\share\x".
+        // Where the separator is '\' (Windows) adds the extended-length prefix so paths longer than
+        // MAX_PATH still open; a UNC path "\\server\share\x" becomes "\\?\UNC\server\share\x".
+        // Elsewhere (Mono on Unix) the prefix can't be opened, so the path stays as it is.
+        if (Path.DirectorySeparatorChar != '\\') return full;
         return full.StartsWith(@"\\", StringComparison.Ordinal) ? @"\\?\UNC\" + full.Substring(2) : @"\\?\" + full;
     }
     internal static bool Valid(string root, List<Item> manifest, Action<int,string> progress) {

@@ -26,7 +26,8 @@ void Notify(){if(!disposed&&Changed!=null)Changed();}
 async Task MeasurePing(){
 try{
 using(var sender=new Ping()){
-var reply=await sender.SendPingAsync("1.1.1.1",1200);
+// CONTROL_X_PING_HOST points the ping elsewhere, such as this machine in a test run.
+var reply=await sender.SendPingAsync(Environment.GetEnvironmentVariable("CONTROL_X_PING_HOST")??"1.1.1.1",1200);
 // Results that arrive after Dispose are dropped, and Notify stays silent then.
 if(!disposed)Text=reply.Status==IPStatus.Success?"Ping: "+reply.RoundtripTime+" ms":"Ping indisponível";
 }

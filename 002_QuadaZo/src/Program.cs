@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Runtime.InteropServices;
@@ -6,6 +7,33 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 namespace QuadaZo
 {
+    internal static class Program
+    {
+        [STAThread]
+        static int Main(string[] args)
+        {
+            if (args.Length == 2 && args[0] == "--self-test")
+            {
+                try
+                {
+                    var lines = new List<string>();
+                    Inference.BufferTests(lines);
+                    System.IO.File.WriteAllLines(args[1], lines);
+                    return 0;
+                }
+                catch (Exception ex)
+                {
+                    // As in the launcher, a failed write of the FAIL line still returns 1.
+                    try { System.IO.File.WriteAllText(args[1], "FAIL: " + ex); } catch { }
+                    return 1;
+                }
+            }
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new MainWindow());
+            return 0;
+        }
+    }
     internal sealed class NumericValueBox : UserControl
     {
         private readonly NumericUpDown source;

@@ -1,9 +1,20 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using static QuadaZo.Native;
 
 namespace QuadaZo
 {
+    static class Native
+    {
+        [DllImport("user32.dll")]
+        public static extern bool IsWindowVisible(IntPtr window);
+        [DllImport("user32.dll")]
+        public static extern IntPtr SendMessage(IntPtr window, int message, IntPtr wParam, IntPtr lParam);
+        [DllImport("user32.dll")]
+        public static extern bool RedrawWindow(IntPtr window, IntPtr update, IntPtr region, uint flags);
+    }
+
     class Surface : Panel
     {
         public Surface() { DoubleBuffered = true; ResizeRedraw = true; }
