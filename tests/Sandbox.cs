@@ -7,6 +7,7 @@ using System.Windows.Forms;
 
 /// <summary>
 /// Gives each test its own empty LocalAppData (XDG_DATA_HOME under Mono) and mouse state file,
+/// points the connection ping at this machine,
 /// and pumps the UI thread's messages until a condition holds.
 /// </summary>
 static class Sandbox
@@ -17,6 +18,7 @@ static class Sandbox
         Directory.CreateDirectory(home);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
         Environment.SetEnvironmentVariable("CONTROL_X_MOUSE_STATE", Path.Combine(home, "mouse.json"));
+        Environment.SetEnvironmentVariable("CONTROL_X_PING_HOST", "127.0.0.1");
         SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         return home;
     }

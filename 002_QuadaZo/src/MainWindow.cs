@@ -59,7 +59,7 @@ namespace QuadaZo
         bool hardwareFailed, loading;
         SessionState state;
         int page = -1;
-        string fpsText = "—", responseText = "—", sessionError = "", accountText = "";
+        string fpsText = "—", responseText = "—", sessionError = "";
         // Labels of the built pages that change while they are shown.
         ReadableLabel fps, response, pingText, detector, error, live, accountMessage;
         LicenseHero hero;
@@ -400,7 +400,7 @@ namespace QuadaZo
         Control[] Account()
         {
             hero = new LicenseHero();
-            accountMessage = Note(accountText, 40);
+            accountMessage = Note("", 40);
             var activate = new FlatButton(UiLanguage.T("Ativar licença"), true);
             activate.Click += delegate { ActivateDialog(); };
             RefreshLicense();
@@ -472,7 +472,6 @@ namespace QuadaZo
             LicenseNotice notice = LicenseNotice.For(LicenseService.Current, DateTime.Now, UiLanguage.Current == 1);
             if (LicenseService.Current == null || notice.Expired)
             {
-                accountText = notice.Detail;
                 ShowPage(4);
                 accountMessage.Text = UiLanguage.T(notice.Detail);
                 return;
