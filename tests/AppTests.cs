@@ -28,108 +28,118 @@ public class AppTests
     [Fact]
     public void WindowOpensOnTheOverviewAfterTheBanner()
     {
-        Sandbox.Fresh();
-        using (MainWindow window = Open())
+        Sandbox.Ui(() =>
         {
-            Assert.Null(Sandbox.Find<StartupBanner>(window, _ => true));
-            PcSummary summary = Sandbox.Find<PcSummary>(window, _ => true);
-            Assert.EndsWith(" GB", Sandbox.Field<string>(summary, "ram"));
-            Assert.NotNull(Sandbox.Find<FlatButton>(window, b => b.Text == "Verificar atualizações"));
-        }
+            using (MainWindow window = Open())
+            {
+                Assert.Null(Sandbox.Find<StartupBanner>(window, _ => true));
+                PcSummary summary = Sandbox.Find<PcSummary>(window, _ => true);
+                Assert.EndsWith(" GB", Sandbox.Field<string>(summary, "ram"));
+                Assert.NotNull(Sandbox.Find<FlatButton>(window, b => b.Text == "Verificar atualizações"));
+            }
+        });
     }
 
     [Fact]
     public void SessionStaysOffWithoutALicence()
     {
-        Sandbox.Fresh();
-        using (MainWindow window = Open())
+        Sandbox.Ui(() =>
         {
-            SessionStatus status = Sandbox.Field<SessionStatus>(window, "status");
-            Sandbox.Call(window, "ProcessCmdKey", new Message(), Keys.F6);
-            Assert.Equal("Desligado", status.Text);
-            Assert.Equal(4, Sandbox.Field<int>(window, "page"));
-            Assert.Equal("Ative sua licença para começar.", Sandbox.Field<ReadableLabel>(window, "accountMessage").Text);
-            Page(window, 0);
-            Sandbox.Click(status);
-            Assert.Equal("Desligado", status.Text);
-            Assert.Equal(4, Sandbox.Field<int>(window, "page"));
-        }
+            using (MainWindow window = Open())
+            {
+                SessionStatus status = Sandbox.Field<SessionStatus>(window, "status");
+                Sandbox.Call(window, "ProcessCmdKey", new Message(), Keys.F6);
+                Assert.Equal("Desligado", status.Text);
+                Assert.Equal(4, Sandbox.Field<int>(window, "page"));
+                Assert.Equal("Ative sua licença para começar.", Sandbox.Field<ReadableLabel>(window, "accountMessage").Text);
+                Page(window, 0);
+                Sandbox.Click(status);
+                Assert.Equal("Desligado", status.Text);
+                Assert.Equal(4, Sandbox.Field<int>(window, "page"));
+            }
+        });
     }
 
     [Fact]
     public void ProfilesKeepTheirValuesAcrossARestart()
     {
-        Sandbox.Fresh();
-        using (MainWindow window = Open())
+        Sandbox.Ui(() =>
         {
-            NumericUpDown confidence = Sandbox.Field<NumericUpDown>(window, "confidence");
-            Page(window, 1);
-            Func<FlatButton> create = () => Sandbox.Find<FlatButton>(window, b => b.Text == "Criar perfil");
-            Func<TextBox> name = () => Sandbox.Find<TextBox>(window, b => b.AccessibleName == "Nome do perfil");
-            Sandbox.Click(create());
-            Assert.NotNull(Sandbox.Find<ReadableLabel>(window, l => l.Text == "Digite um nome para o perfil."));
-            Assert.NotNull(Sandbox.Find<ProfileEmptyState>(window, _ => true));
-            foreach (string profile in new[] { "Treino", "Leve" })
+            using (MainWindow window = Open())
             {
-                TextBox box = name();
-                box.Text = profile;
+                NumericUpDown confidence = Sandbox.Field<NumericUpDown>(window, "confidence");
+                Page(window, 1);
+                Func<FlatButton> create = () => Sandbox.Find<FlatButton>(window, b => b.Text == "Criar perfil");
+                Func<TextBox> name = () => Sandbox.Find<TextBox>(window, b => b.AccessibleName == "Nome do perfil");
                 Sandbox.Click(create());
-                Sandbox.Until(() => box.IsDisposed);
-                confidence.Value = profile == "Treino" ? 77 : 20;
+                Assert.NotNull(Sandbox.Find<ReadableLabel>(window, l => l.Text == "Digite um nome para o perfil."));
+                Assert.NotNull(Sandbox.Find<ProfileEmptyState>(window, _ => true));
+                foreach (string profile in new[] { "Treino", "Leve" })
+                {
+                    TextBox box = name();
+                    box.Text = profile;
+                    Sandbox.Click(create());
+                    Sandbox.Until(() => box.IsDisposed);
+                    confidence.Value = profile == "Treino" ? 77 : 20;
+                }
+                ProfileList list = Sandbox.Find<ProfileList>(window, _ => true);
+                list.SelectedIndex = 0;
+                Assert.Equal(77, confidence.Value);
+                Assert.Equal("Treino", Sandbox.Find<ActiveProfileTag>(window, _ => true).Text);
+                window.Close();
             }
-            ProfileList list = Sandbox.Find<ProfileList>(window, _ => true);
-            list.SelectedIndex = 0;
-            Assert.Equal(77, confidence.Value);
-            Assert.Equal("Treino", Sandbox.Find<ActiveProfileTag>(window, _ => true).Text);
-            window.Close();
-        }
-        using (MainWindow window = Open())
-        {
-            Assert.Equal(77, Sandbox.Field<NumericUpDown>(window, "confidence").Value);
-            Page(window, 1);
-            Sandbox.Find<ProfileList>(window, _ => true).SelectedIndex = 1;
-            Assert.Equal(20, Sandbox.Field<NumericUpDown>(window, "confidence").Value);
-        }
+            using (MainWindow window = Open())
+            {
+                Assert.Equal(77, Sandbox.Field<NumericUpDown>(window, "confidence").Value);
+                Page(window, 1);
+                Sandbox.Find<ProfileList>(window, _ => true).SelectedIndex = 1;
+                Assert.Equal(20, Sandbox.Field<NumericUpDown>(window, "confidence").Value);
+            }
+        });
     }
 
     [Fact]
     public void EnglishIsKeptAcrossARestart()
     {
-        Sandbox.Fresh();
-        try
+        Sandbox.Ui(() =>
         {
-            using (MainWindow window = Open())
+            try
             {
-                Page(window, 3);
-                Sandbox.Click(Sandbox.Find<PreferenceTile>(window, t => t.Flag == 1));
-                Sandbox.Until(() => Sandbox.Find<PreferenceTile>(window, t => t.Flag == 1 && t.Selected) != null);
-                Assert.Equal("Overview", Sandbox.Field<FlatButton[]>(window, "menu")[0].Text);
-                window.Close();
+                using (MainWindow window = Open())
+                {
+                    Page(window, 3);
+                    Sandbox.Click(Sandbox.Find<PreferenceTile>(window, t => t.Flag == 1));
+                    Sandbox.Until(() => Sandbox.Find<PreferenceTile>(window, t => t.Flag == 1 && t.Selected) != null);
+                    Assert.Equal("Overview", Sandbox.Field<FlatButton[]>(window, "menu")[0].Text);
+                    window.Close();
+                }
+                UiLanguage.Current = 0;
+                using (MainWindow window = Open())
+                {
+                    Assert.Equal("Activate access", UiLanguage.T(Sandbox.Field<ProfileBadge>(window, "badge").Person));
+                    Assert.Equal("Hello, " + WindowsPerson.Name, Sandbox.Field<WelcomeLabel>(window, "welcome").Text);
+                }
             }
-            UiLanguage.Current = 0;
-            using (MainWindow window = Open())
-            {
-                Assert.Equal("Activate access", UiLanguage.T(Sandbox.Field<ProfileBadge>(window, "badge").Person));
-                Assert.Equal("Hello, " + WindowsPerson.Name, Sandbox.Field<WelcomeLabel>(window, "welcome").Text);
-            }
-        }
-        finally { UiLanguage.Current = 0; }
+            finally { UiLanguage.Current = 0; }
+        });
     }
 
     [Fact]
     public void MousePageAppliesARateThroughTheHelper()
     {
-        Sandbox.Fresh();
-        using (MainWindow window = Open())
+        Sandbox.Ui(() =>
         {
-            Page(window, 2);
-            MousePollingControl mouse = Sandbox.Find<MousePollingControl>(window, _ => true);
-            Sandbox.Until(() => Sandbox.Find<FlatButton>(mouse, b => b.Text == "500 Hz") != null);
-            Sandbox.Click(Sandbox.Find<FlatButton>(mouse, b => b.Text == "500 Hz"));
-            Sandbox.Click(Sandbox.Find<FlatButton>(mouse, b => b.Text == "Aplicar taxa"));
-            Sandbox.Until(() => Sandbox.Find<ReadableLabel>(mouse, l => l.Text.StartsWith("Taxa atual: 500 Hz")) != null);
-            Assert.Equal("Leitura direta indisponível neste sistema.", Sandbox.Field<ReadableLabel>(window, "live").Text);
-        }
+            using (MainWindow window = Open())
+            {
+                Page(window, 2);
+                MousePollingControl mouse = Sandbox.Find<MousePollingControl>(window, _ => true);
+                Sandbox.Until(() => Sandbox.Find<FlatButton>(mouse, b => b.Text == "500 Hz") != null);
+                Sandbox.Click(Sandbox.Find<FlatButton>(mouse, b => b.Text == "500 Hz"));
+                Sandbox.Click(Sandbox.Find<FlatButton>(mouse, b => b.Text == "Aplicar taxa"));
+                Sandbox.Until(() => Sandbox.Find<ReadableLabel>(mouse, l => l.Text.StartsWith("Taxa atual: 500 Hz")) != null);
+                Assert.Equal("Leitura direta indisponível neste sistema.", Sandbox.Field<ReadableLabel>(window, "live").Text);
+            }
+        });
     }
 
     [Fact]

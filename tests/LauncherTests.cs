@@ -49,8 +49,11 @@ public class LauncherTests
     public void PreviewDrawsTheStepAndTheFailureState()
     {
         string normal = Path.GetTempFileName() + ".png", failed = Path.GetTempFileName() + ".png";
-        Assert.Equal(0, Launcher("--preview-launcher", normal, "40", "1", "0"));
-        Assert.Equal(0, Launcher("--preview-launcher", failed, "78", "0", "1"));
+        Sandbox.Ui(() =>
+        {
+            Assert.Equal(0, Launcher("--preview-launcher", normal, "40", "1", "0"));
+            Assert.Equal(0, Launcher("--preview-launcher", failed, "78", "0", "1"));
+        });
         using (var a = new Bitmap(normal)) using (var b = new Bitmap(failed))
         {
             // The bar's filled part is the accent while working and red once failed.

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -19,8 +21,31 @@ static class Sandbox
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
         Environment.SetEnvironmentVariable("CONTROL_X_MOUSE_STATE", Path.Combine(home, "mouse.json"));
         Environment.SetEnvironmentVariable("CONTROL_X_PING_HOST", "127.0.0.1");
-        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         return home;
+    }
+
+    static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+
+    static Sandbox()
+    {
+        var thread = new Thread(() => { foreach (Action body in work.GetConsumingEnumerable()) body(); }) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+    }
+
+    /// <summary>
+    /// Runs a test body on the one thread that owns every window of the tests, as the app has one
+    /// UI thread (Mono's Windows Forms serves only one well).
+    /// </summary>
+    public static void Ui(Action body)
+    {
+        Exception failure = null;
+        using (var done = new ManualResetEventSlim())
+        {
+            work.Add(() => { try { Fresh(); SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext()); body(); } catch (Exception e) { failure = e; } finally { done.Set(); } });
+            done.Wait();
+        }
+        if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
     }
 
     public static void Until(Func<bool> done, int milliseconds = 30000)
