@@ -14,14 +14,13 @@ using System.Windows.Forms;
 /// </summary>
 static class Sandbox
 {
-    public static string Fresh()
+    public static void Fresh()
     {
         string home = Path.Combine(Path.GetTempPath(), "controlx-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(home);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
         Environment.SetEnvironmentVariable("CONTROL_X_MOUSE_STATE", Path.Combine(home, "mouse.json"));
         Environment.SetEnvironmentVariable("CONTROL_X_PING_HOST", "127.0.0.1");
-        return home;
     }
 
     static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
@@ -62,12 +61,11 @@ static class Sandbox
     public static T Field<T>(object owner, string name)
     { return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner); }
 
-    public static object Call(object owner, string name, params object[] values)
+    public static void Call(object owner, string name, params object[] values)
     {
         MethodInfo method = owner.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance);
-        object result = method.Invoke(owner, values);
+        method.Invoke(owner, values);
         Application.DoEvents();
-        return result;
     }
 
     /// <summary>

@@ -100,7 +100,7 @@ namespace QuadaZo
             LicenseData license = LicenseCore.Signed(key);
             if (license == null) return "Chave de licença inválida.";
             if (license.Device != LicenseCore.DeviceId) return "Esta licença pertence a outro PC.";
-            if (!license.Lifetime && new DateTime(license.Expires, DateTimeKind.Utc) <= DateTime.UtcNow) return "Esta licença está vencida.";
+            if (LicenseNotice.For(license, DateTime.Now, false).Expired) return "Esta licença está vencida.";
             Directory.CreateDirectory(Path.GetDirectoryName(File));
             System.IO.File.WriteAllText(File, key.Trim());
             Current = license;
