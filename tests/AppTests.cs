@@ -35,6 +35,7 @@ public class AppTests
                 Assert.Null(Sandbox.Find<StartupBanner>(window, _ => true));
                 PcSummary summary = Sandbox.Find<PcSummary>(window, _ => true);
                 Assert.EndsWith(" GB", Sandbox.Field<string>(summary, "ram"));
+                Assert.NotEqual("Não identificado", Sandbox.Field<Func<string[]>>(summary, "specs")()[0]);
                 Assert.NotNull(Sandbox.Find<FlatButton>(window, b => b.Text == "Verificar atualizações"));
             }
         });

@@ -278,9 +278,9 @@ namespace QuadaZo
             };
         }
 
-        static string[] Specs() { return specs ?? (specs = new[] { Wmi("Win32_ComputerSystem"), Wmi("Win32_Processor"), Wmi("Win32_VideoController") }); }
+        static string[] Specs() { return specs ?? (specs = new[] { Wmi("Win32_ComputerSystem", ""), Wmi("Win32_Processor"), Wmi("Win32_VideoController") }); }
 
-        static string Wmi(string table)
+        static string Wmi(string table, string none = "Não identificado")
         {
             try
             {
@@ -292,7 +292,7 @@ namespace QuadaZo
                     }
             }
             catch { }
-            return "Não identificado";
+            return none;
         }
 
         string PingLine()
