@@ -100,13 +100,17 @@ namespace QuadaZo
         {
             try { if (File.Exists(SettingsFile)) settings = new JavaScriptSerializer().Deserialize<Settings>(File.ReadAllText(SettingsFile)) ?? new Settings(); }
             catch { settings = new Settings(); }
-            UiLanguage.Current = settings.Language; Theme.Blue = Color.FromArgb(settings.Accent); Theme.Motion = settings.Motion;
-            Profile active = settings.Profiles.FirstOrDefault(p => p.Name == settings.Active);
+            UsePreferences();
+            Profile active = ActiveProfile();
             if (active != null) Apply(active);
             confidence.ValueChanged += delegate { Store(); };
             radius.ValueChanged += delegate { Store(); };
             association.ValueChanged += delegate { Store(); };
         }
+
+        void UsePreferences() { UiLanguage.Current = settings.Language; Theme.Blue = Color.FromArgb(settings.Accent); Theme.Motion = settings.Motion; }
+
+        Profile ActiveProfile() { return settings.Profiles.FirstOrDefault(p => p.Name == settings.Active); }
 
         void Save()
         {
@@ -133,7 +137,7 @@ namespace QuadaZo
         /// </summary>
         void Store()
         {
-            Profile active = settings.Profiles.FirstOrDefault(p => p.Name == settings.Active);
+            Profile active = ActiveProfile();
             if (loading || active == null) return;
             active.Confidence = confidence.Value; active.Radius = radius.Value; active.Association = association.Value;
             Save();
@@ -391,7 +395,7 @@ namespace QuadaZo
         void Changed()
         {
             Save();
-            UiLanguage.Current = settings.Language; Theme.Blue = Color.FromArgb(settings.Accent); Theme.Motion = settings.Motion;
+            UsePreferences();
             Captions();
             Rebuild(Enumerable.Range(0, pages.Length).ToArray());
             Invalidate(true);
