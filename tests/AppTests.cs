@@ -100,6 +100,20 @@ public class AppTests
     }
 
     [Fact]
+    public void SliderEndStaysInsideAFractionalRange()
+    {
+        Sandbox.Ui(() =>
+        {
+            var number = new NumericUpDown { Maximum = 1.5m, DecimalPlaces = 1 };
+            using (var slider = new ValueSlider(number) { Width = 220, Height = 30 })
+            {
+                Sandbox.Call(slider, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 215, 15, 0));
+                Assert.Equal(1.5m, number.Value);
+            }
+        });
+    }
+
+    [Fact]
     public void EnglishIsKeptAcrossARestart()
     {
         Sandbox.Ui(() =>

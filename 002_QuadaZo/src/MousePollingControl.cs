@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Drawing;
 using System.Threading.Tasks;
 using System.Web.Script.Serialization;
@@ -24,11 +25,12 @@ namespace QuadaZo {
    heading.SetBounds(3,70,Width-6,22);rates.SetBounds(0,96,Math.Max(80,Width-140),40);apply.SetBounds(Math.Max(148,Width-130),97,124,36);state.SetBounds(3,148,Math.Max(100,Width-8),54);}
   static Task<MousePollingResult> Request(object command){return Task.Run(delegate(){string root=AppDomain.CurrentDomain.BaseDirectory;
     using(Process p=new Process{StartInfo=new ProcessStartInfo(Path.Combine(root,"runtime","python.exe"),"\""+Path.Combine(root,"mouse_polling.py")+"\""){UseShellExecute=false,CreateNoWindow=true,RedirectStandardInput=true,RedirectStandardOutput=true,RedirectStandardError=true}}){
-    // Closing stdin marks the end of the single JSON command.
-    p.Start();p.StandardInput.WriteLine(new JavaScriptSerializer().Serialize(command));p.StandardInput.Close();
+    // Closing stdin marks the end of the single JSON command. Both outputs are read while the
+    // helper runs, so a long listing or warning can't fill a pipe and block it.
+    p.Start();Task<string> reading=p.StandardOutput.ReadToEndAsync();p.StandardError.ReadToEndAsync();p.StandardInput.WriteLine(new JavaScriptSerializer().Serialize(command));p.StandardInput.Close();
     // This waits 18000 ms, which is 18 s. Kill can throw if the process exits in the meantime.
     if(!p.WaitForExit(18000)){try{p.Kill();}catch{}throw new Exception("O mouse não respondeu. Movimente-o e consulte novamente.");}
-    string output=p.StandardOutput.ReadToEnd();if(string.IsNullOrWhiteSpace(output))throw new Exception("Não foi possível consultar o mouse.");
+    string output=reading.Result;if(string.IsNullOrWhiteSpace(output))throw new Exception("Não foi possível consultar o mouse.");
     return new JavaScriptSerializer().Deserialize<MousePollingResult>(output);}});}
   /// <summary>
   /// Apply needs a successful result, no onboard profile and a chosen rate.
@@ -37,12 +39,16 @@ namespace QuadaZo {
   /// <summary>
   /// Resetting requested to 0 keeps Apply disabled until a rate is picked.
   /// </summary>
-  void Placeholder(string text){rates.Controls.Clear();empty.Text=text;rates.Controls.Add(empty);requested=0;}
+  void Placeholder(string text){ClearRates();empty.Text=text;rates.Controls.Add(empty);requested=0;}
+  /// <summary>
+  /// The rate buttons taken out are disposed; the placeholder label is only removed, to be shown again.
+  /// </summary>
+  void ClearRates(){foreach(Control c in rates.Controls.OfType<FlatButton>().ToArray())c.Dispose();rates.Controls.Clear();}
   /// <summary>
   /// The device list is replaced only when the result carries one.
   /// </summary>
   void Display(MousePollingResult result){current=result;if(result!=null&&result.devices!=null){devices.Items.Clear();foreach(MouseDescriptor d in result.devices){devices.Items.Add(d);if(d.id==result.selected)devices.SelectedIndex=devices.Items.Count-1;}}
-   rates.Controls.Clear();requested=0;if(result==null||!result.ok){Placeholder("Taxa não informada pelo dispositivo");state.Text=result==null?"Não foi possível consultar o mouse.":result.error;return;}
+   ClearRates();requested=0;if(result==null||!result.ok){Placeholder("Taxa não informada pelo dispositivo");state.Text=result==null?"Não foi possível consultar o mouse.":result.error;return;}
    // rates.Controls was cleared above, so it holds only these buttons; the cast in the click loop
    // relies on that. The reported current rate starts selected, so Apply is usable for it at once.
    foreach(int hz in result.rates??new int[0]){int captured=hz;FlatButton button=new FlatButton(captured+" Hz",captured==result.current){Width=76,Height=34,Margin=new Padding(0,0,5,0),Tag=captured};if(captured==result.current)requested=captured;button.Click+=delegate{requested=captured;foreach(FlatButton b in rates.Controls){b.Primary=(int)b.Tag==captured;b.Invalidate();}Busy(false);};rates.Controls.Add(button);}

@@ -291,10 +291,10 @@ namespace QuadaZo
         }
         protected override void OnPaint(PaintEventArgs e)
         {
-            // r is the fraction of the range. Math.Max(1, …) avoids dividing by zero when Minimum
-            // equals Maximum. Example: range 0..100, Value 25, width 220 gives cx = 10+200*0.25 =
+            // r is the fraction of the range. A range of 0 divides by 1 instead, so Minimum equal
+            // to Maximum gives r = 0. Example: range 0..100, Value 25, width 220 gives cx = 10+200*0.25 =
             // 60. The 10 px insets leave room for the round caps.
-            float r = (float)((Number.Value - Number.Minimum) / Math.Max(1, Number.Maximum - Number.Minimum)); int cy = Height / 2, cx = 10 + (int)((Width - 20) * r);
+            float r = (float)((Number.Value - Number.Minimum) / (Number.Maximum == Number.Minimum ? 1 : Number.Maximum - Number.Minimum)); int cy = Height / 2, cx = 10 + (int)((Width - 20) * r);
             var g = e.Graphics; g.SmoothingMode = SmoothingMode.AntiAlias;
             using (var p = new Pen(Theme.Border, 6) { StartCap = LineCap.Round, EndCap = LineCap.Round })
                 g.DrawLine(p, 10, cy, Width - 10, cy);
@@ -310,9 +310,9 @@ namespace QuadaZo
         {
             // x is clamped to a fraction from 0 to 1 before mapping. The result is Minimum plus a
             // whole-number offset, ignoring Increment. Decimal Math.Round rounds midpoints to
-            // even.
+            // even, and a fractional range can round past Maximum, so the value is capped there.
             double p = Math.Max(0, Math.Min(1, (x - 10.0) / Math.Max(1, Width - 20)));
-            Number.Value = Number.Minimum + Math.Round((Number.Maximum - Number.Minimum) * (decimal)p);
+            Number.Value = Math.Min(Number.Maximum, Number.Minimum + Math.Round((Number.Maximum - Number.Minimum) * (decimal)p));
         }
         protected override void OnMouseDown(MouseEventArgs e) { Focus(); Capture = true; SetX(e.X); base.OnMouseDown(e); }
         /// <summary>

@@ -96,9 +96,10 @@ internal static class Launcher
         {
             if (args.Length > 1)
             {
-                // In the command-line modes the last argument is the output file, so the failure
-                // goes there. A failed write is ignored so the exit code is still 1.
-                try { File.WriteAllText(args[args.Length - 1], "FAIL: " + ex); } catch { }
+                // In the command-line modes the failure goes to the output file: the second
+                // argument for the preview, else the last. A failed write is ignored so the exit
+                // code is still 1.
+                try { File.WriteAllText(args[args[0] == "--preview-launcher" ? 1 : args.Length - 1], "FAIL: " + ex); } catch { }
             }
             else MessageBox.Show("Não foi possível preparar o aplicativo.\n\n" + ex.Message, "Control X", MessageBoxButtons.OK, MessageBoxIcon.Error);
             return 1;
