@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
-using System.Windows.Forms;
-using Microsoft.Win32;
 
 internal static class Package {
     internal sealed class Item { public string Name; public string Hash; public long Size; }

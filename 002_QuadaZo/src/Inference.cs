@@ -145,26 +145,26 @@ namespace QuadaZo
         public Task<List<Target>> DetectFocused(Bitmap bitmap, float confidence,
             float radius, float association, int point, bool quick, RectangleF? focus)
         {
-            string values = Formattable(radius, association, point, quick ? 1 : 0);
+            string values = FormatInvariant(radius, association, point, quick ? 1 : 0);
             if (focus.HasValue)
             {
                 RectangleF box = focus.Value;
-                values += " " + Formattable(box.X, box.Y, box.Width, box.Height);
+                values += " " + FormatInvariant(box.X, box.Y, box.Width, box.Height);
             }
             return DetectFrame(bitmap, confidence, values, true);
         }
         public Task<List<Target>> DetectLive(Bitmap bitmap, float confidence,
             float radius, float association, RectangleF? previous)
         {
-            string values = Formattable(radius, association);
+            string values = FormatInvariant(radius, association);
             if (previous.HasValue)
             {
                 RectangleF box = previous.Value;
-                values += " " + Formattable(box.X, box.Y, box.Width, box.Height);
+                values += " " + FormatInvariant(box.X, box.Y, box.Width, box.Height);
             }
             return DetectFrame(bitmap, confidence, values);
         }
-        static string Formattable(params float[] values)
+        static string FormatInvariant(params float[] values)
         {
             // Round-trip format with the invariant culture keeps a dot decimal separator whatever
             // the user locale.
@@ -186,7 +186,7 @@ namespace QuadaZo
                 // the request is plain CXRGB.
                 string header = (focused ? "CXFOCUS " : options == null ? "CXRGB " : "CXLIVE ") +
                     bitmap.Width + " " + bitmap.Height + " " + stride + " " +
-                    Inference.Formattable(confidence);
+                    FormatInvariant(confidence);
                 byte[] line = Encoding.ASCII.GetBytes(header + (options == null ? "" : " " + options) + "\n");
                 var stream = worker.StandardInput.BaseStream;
                 await stream.WriteAsync(line, 0, line.Length);
@@ -197,8 +197,7 @@ namespace QuadaZo
                 Task<string> read = worker.StandardOutput.ReadLineAsync();
                 if (await Task.WhenAny(read, Task.Delay(4000)) != read)
                     throw new Exception("Detector sem resposta. Consulte Visão geral.");
-                string ready = await read;
-                string response = ready;
+                string response = await read;
                 // A reply starting with "{" is treated as an error message, not detections.
                 if (response == null || response.StartsWith("{")) throw new Exception(response ?? Error);
                 // Raises the serializer's default limit so replies with many records are not

@@ -1,6 +1,3 @@
-using System.Web.Script.Serialization;
-using System.Windows.Forms;
-
 namespace QuadaZo
 {
     /// <summary>

@@ -1,6 +1,4 @@
 using System;
-using System.Management;
-using System.Web.Script.Serialization;
 
 namespace QuadaZo {
 sealed class MouseDescriptor {

@@ -120,7 +120,6 @@ namespace QuadaZo
             {
                 StringBuilder path = new StringBuilder((int)size + 1);
                 GetRawInputDeviceInfo(device, 0x20000007, path, ref size);
-                Name = "Mouse HID";
                 try
                 {
                     using (Microsoft.Win32.SafeHandles.SafeFileHandle handle = CreateFile(

@@ -8,21 +8,21 @@ using System.Web.Script.Serialization;
 using System.Windows.Forms;
 namespace QuadaZo {
  internal sealed class MousePollingControl:UserControl {
-  readonly StyledCombo devices; readonly FlowLayoutPanel rates; readonly FlatButton apply,read; readonly ReadableLabel state,empty; readonly ReadableLabel mouse,heading; MousePollingResult current; bool working; int requested;
+  readonly StyledCombo devices; readonly FlowLayoutPanel rates; readonly FlatButton apply,read; readonly ReadableLabel state,empty; readonly ReadableLabel deviceHeading,rateHeading; MousePollingResult current; bool working; int requested;
   public MousePollingControl(bool hardware){Height=205;BackColor=Theme.Card;
-   mouse=new ReadableLabel{Text="DISPOSITIVO",ForeColor=Theme.Muted,Font=Theme.Font(8,true)};devices=new StyledCombo{DropDownStyle=ComboBoxStyle.DropDownList,ForeColor=Color.White,BackColor=Theme.Bg};
-   heading=new ReadableLabel{Text="TAXA DE RESPOSTA · POLLING RATE",ForeColor=Theme.Muted,Font=Theme.Font(8,true)};rates=new FlowLayoutPanel{WrapContents=false,AutoScroll=false,BackColor=Theme.Card,Margin=Padding.Empty};
+   deviceHeading=new ReadableLabel{Text="DISPOSITIVO",ForeColor=Theme.Muted,Font=Theme.Font(8,true)};devices=new StyledCombo{DropDownStyle=ComboBoxStyle.DropDownList,ForeColor=Color.White,BackColor=Theme.Bg};
+   rateHeading=new ReadableLabel{Text="TAXA DE RESPOSTA · POLLING RATE",ForeColor=Theme.Muted,Font=Theme.Font(8,true)};rates=new FlowLayoutPanel{WrapContents=false,AutoScroll=false,BackColor=Theme.Card,Margin=Padding.Empty};
    apply=new FlatButton("Aplicar taxa",true);read=new FlatButton("Consultar",false);
    state=new ReadableLabel{ForeColor=Theme.Muted,Font=Theme.Font(9),AutoEllipsis=false};empty=new ReadableLabel{ForeColor=Theme.Muted,Font=Theme.Font(10),Text="Consultando taxas suportadas…"};
-   Controls.Add(mouse);Controls.Add(devices);Controls.Add(heading);Controls.Add(rates);Controls.Add(apply);Controls.Add(read);Controls.Add(state);
+   Controls.Add(deviceHeading);Controls.Add(devices);Controls.Add(rateHeading);Controls.Add(rates);Controls.Add(apply);Controls.Add(read);Controls.Add(state);
    rates.Controls.Add(empty);empty.Size=new Size(500,34);read.Enabled=hardware;apply.Enabled=false;state.Text=hardware?"Consultando o mouse conectado…":"Abra o aplicativo para consultar o mouse conectado.";
    // Display repopulates the list and sets SelectedIndex while working is still true, so the guard
    // stops that change from starting another query.
    read.Click+=async delegate{await RefreshDevice();};devices.SelectedIndexChanged+=async delegate{if(working||!hardware)return;await RefreshDevice();};
    apply.Click+=async delegate{await Apply();};Load+=async delegate{if(hardware)await RefreshDevice();};Resize+=delegate{Arrange();};if(!hardware)Placeholder("Consulta disponível no aplicativo");Arrange();
   }
-  void Arrange(){mouse.SetBounds(3,0,Math.Max(100,Width-6),20);devices.SetBounds(3,22,Math.Max(140,Width-126),36);read.SetBounds(Math.Max(148,Width-116),22,110,36);
-   heading.SetBounds(3,70,Width-6,22);rates.SetBounds(0,96,Math.Max(80,Width-140),40);apply.SetBounds(Math.Max(148,Width-130),97,124,36);state.SetBounds(3,148,Math.Max(100,Width-8),54);}
+  void Arrange(){deviceHeading.SetBounds(3,0,Math.Max(100,Width-6),20);devices.SetBounds(3,22,Math.Max(140,Width-126),36);read.SetBounds(Math.Max(148,Width-116),22,110,36);
+   rateHeading.SetBounds(3,70,Width-6,22);rates.SetBounds(0,96,Math.Max(80,Width-140),40);apply.SetBounds(Math.Max(148,Width-130),97,124,36);state.SetBounds(3,148,Math.Max(100,Width-8),54);}
   static Task<MousePollingResult> Request(object command){return Task.Run(delegate(){string root=AppDomain.CurrentDomain.BaseDirectory;
     using(Process p=new Process{StartInfo=new ProcessStartInfo(Path.Combine(root,"runtime","python.exe"),"\""+Path.Combine(root,"mouse_polling.py")+"\""){UseShellExecute=false,CreateNoWindow=true,RedirectStandardInput=true,RedirectStandardOutput=true,RedirectStandardError=true}}){
     // Closing stdin marks the end of the single JSON command. Both outputs are read while the

@@ -209,7 +209,7 @@ namespace QuadaZo
                 // Text that starts with a digit gets 24 pt, and any other text gets 12 pt. The
                 // font is replaced only on a real size change, and the old one is disposed after
                 // the swap.
-                float size = DecimalValue(value.Text) ? 24 : 12;
+                float size = StartsWithDigit(value.Text) ? 24 : 12;
                 if (Math.Abs(value.Font.Size - size) > 0.1F)
                 { Font old = value.Font; value.Font = Theme.Font(size, true); old.Dispose(); }
             };
@@ -221,7 +221,7 @@ namespace QuadaZo
             Resize += delegate { Arrange(); };
             Arrange();
         }
-        private static bool DecimalValue(string text)
+        private static bool StartsWithDigit(string text)
         { return !string.IsNullOrEmpty(text) && char.IsDigit(text[0]); }
         private void Arrange()
         {

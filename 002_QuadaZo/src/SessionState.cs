@@ -1,6 +1,3 @@
-using System.Security.Cryptography;
-using System.Windows.Forms;
-
 namespace QuadaZo
 {
     /// <summary>

@@ -44,7 +44,7 @@ internal sealed class SessionStatus : Button {
  // Text starts at 43 to clear the icon at x 16..30. Width-88 keeps it off the key hint box at
  // Width-43.
  TextRenderer.DrawText(g,Text,Font,new Rectangle(43,0,Width-88,Height),text,TextFormatFlags.EndEllipsis|TextFormatFlags.VerticalCenter);
- Rectangle hot=new Rectangle(Width-43,7,33,Height-14);using(var path=Theme.Round(hot,5))using(var fill=new SolidBrush(Blend(Theme.Bg,accent,0.06f)))using(var line=new Pen(Blend(Theme.Border,accent,0.12f))){g.FillPath(fill,path);g.DrawPath(line,path);}using(var f=Theme.Font(8f,true))TextRenderer.DrawText(g,state==SessionState.Off?OffKey:OnKey,f,hot,text,TextFormatFlags.HorizontalCenter|TextFormatFlags.VerticalCenter);}
+ Rectangle keyBox=new Rectangle(Width-43,7,33,Height-14);using(var path=Theme.Round(keyBox,5))using(var fill=new SolidBrush(Blend(Theme.Bg,accent,0.06f)))using(var line=new Pen(Blend(Theme.Border,accent,0.12f))){g.FillPath(fill,path);g.DrawPath(line,path);}using(var f=Theme.Font(8f,true))TextRenderer.DrawText(g,state==SessionState.Off?OffKey:OnKey,f,keyBox,text,TextFormatFlags.HorizontalCenter|TextFormatFlags.VerticalCenter);}
  /// <summary>
  /// Hidden controls stop ticking. The next paint restarts the timer if motion is allowed.
  /// </summary>

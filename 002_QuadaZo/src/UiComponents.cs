@@ -43,10 +43,10 @@ namespace QuadaZo
             if (arranging || rail == null || this.IsDisposed) return; arranging = true;
             try
             {
-                const int Width = 12;
-                int viewportWidth = Math.Max(1, ClientSize.Width - Width), viewportHeight = Math.Max(1, ClientSize.Height);
+                const int RailWidth = 12;
+                int viewportWidth = Math.Max(1, ClientSize.Width - RailWidth), viewportHeight = Math.Max(1, ClientSize.Height);
                 viewport.SetBounds(0, 0, viewportWidth, viewportHeight);
-                rail.SetBounds(viewportWidth, 0, Width, viewportHeight);
+                rail.SetBounds(viewportWidth, 0, RailWidth, viewportHeight);
                 // The extra VerticalScrollBarWidth puts the native scrollbar past the viewport's
                 // right edge, where it is hidden.
                 content.SetBounds(0, 0, viewportWidth + SystemInformation.VerticalScrollBarWidth, viewportHeight);
@@ -202,12 +202,12 @@ namespace QuadaZo
             if (flag == 2)
             {
                 using (var red = new SolidBrush(Color.FromArgb(170, 21, 27))) g.FillRectangle(red, r);
-                using (var green = new SolidBrush(Color.FromArgb(241, 191, 0))) g.FillRectangle(green, r.Left, r.Top + r.Height / 4, r.Width, r.Height / 2);
+                using (var yellow = new SolidBrush(Color.FromArgb(241, 191, 0))) g.FillRectangle(yellow, r.Left, r.Top + r.Height / 4, r.Width, r.Height / 2);
                 using (var red = new SolidBrush(Color.FromArgb(170, 21, 27))) g.FillRectangle(red, r.Left + 8, r.Top + 8, 4, 8);
             }
             else if (flag == 0)
             {
-                using (var base0 = new SolidBrush(Color.FromArgb(0, 146, 67))) g.FillRectangle(base0, r);
+                using (var green = new SolidBrush(Color.FromArgb(0, 146, 67))) g.FillRectangle(green, r);
                 using (var diamond = new SolidBrush(Color.FromArgb(255, 221, 0))) g.FillPolygon(diamond, new[] { new Point(r.Left + 2, r.Top + r.Height / 2), new Point(r.Left + r.Width / 2, r.Top + 2), new Point(r.Right - 2, r.Top + r.Height / 2), new Point(r.Left + r.Width / 2, r.Bottom - 2) });
                 using (var circle = new SolidBrush(Color.FromArgb(0, 47, 135))) g.FillEllipse(circle, r.Left + 12, r.Top + 6, 12, 12);
                 using (var band = new Pen(Color.White, 1.2f)) g.DrawLine(band, r.Left + 13, r.Top + 10, r.Left + 23, r.Top + 13);
@@ -279,15 +279,15 @@ namespace QuadaZo
     internal sealed class ValueSlider : Control
     {
         public NumericUpDown Number;
-        private readonly UiBulletPulse shot;
+        private readonly UiBulletPulse pulse;
         public ValueSlider(NumericUpDown n)
         {
-            shot = new UiBulletPulse(this);
+            pulse = new UiBulletPulse(this);
             BackColor = Theme.Card; Number = n; DoubleBuffered = true; Cursor = Cursors.Hand; TabStop = true;
             SetStyle(ControlStyles.Selectable, true);
             AccessibleName = n.AccessibleName + " deslizante";
             // Every value change, from any source, fires the pulse and repaints.
-            n.ValueChanged += (ss, ee) => { shot.Fire(); Invalidate(); };
+            n.ValueChanged += (s, e) => { pulse.Fire(); Invalidate(); };
         }
         protected override void OnPaint(PaintEventArgs e)
         {
@@ -304,7 +304,7 @@ namespace QuadaZo
             using (var b = new SolidBrush(Color.FromArgb(35, Theme.Blue))) g.FillEllipse(b, cx - 11, cy - 11, 22, 22);
             using (var b = new SolidBrush(Theme.Blue)) g.FillEllipse(b, cx - 7, cy - 7, 14, 14);
             using (var b = new SolidBrush(Color.White)) g.FillEllipse(b, cx - 3.5f, cy - 3.5f, 7, 7);
-            shot.Draw(e.Graphics, ClientRectangle);
+            pulse.Draw(e.Graphics, ClientRectangle);
         }
         private void SetX(int x)
         {
@@ -338,7 +338,7 @@ namespace QuadaZo
         protected override void Dispose(bool disposing)
         {
             // The pulse is owned by this control and is released with it.
-            if (disposing) shot.Dispose();
+            if (disposing) pulse.Dispose();
             base.Dispose(disposing);
         }
     }

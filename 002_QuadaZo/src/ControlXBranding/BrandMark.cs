@@ -30,18 +30,18 @@ namespace ControlXBranding
 
             if (artwork != null)
             {
-                float languageHeight = bounds.Height - wordHeight;
+                float maxHeight = bounds.Height - wordHeight;
                 // Scales uniformly to fit 90% of the width and the remaining height, then centres
                 // the artwork. A null artwork draws only the heading.
                 float ratio = Math.Min(
                     (bounds.Width * 0.90f) / artwork.Width,
-                    languageHeight / artwork.Height);
+                    maxHeight / artwork.Height);
                 float width = artwork.Width * ratio;
                 float height = artwork.Height * ratio;
                 graphics.DrawImage(
                     artwork,
                     bounds.Left + (bounds.Width - width) / 2f,
-                    bounds.Top + wordHeight + (languageHeight - height) / 2f,
+                    bounds.Top + wordHeight + (maxHeight - height) / 2f,
                     width,
                     height);
             }
